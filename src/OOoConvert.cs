@@ -50,10 +50,9 @@ namespace OOoConvert
             {
                 outdir = outdir + @"\";
             }
-            // Replace swaps every occurrence of the extension text in the name, not just the last
-            // one; for example "a.doc.doc" with totype "pdf" becomes "a.pdf.pdf". A name without
-            // an extension replaces "" and throws before the office suite is started.
-            tofile = outdir + fromFile.Name.Replace(fromFile.Extension, "." + totype);
+            // Only the last extension is set to totype; for example "a.doc.doc" with totype "pdf"
+            // becomes "a.doc.pdf", and a name without an extension gets one.
+            tofile = outdir + Path.ChangeExtension(fromFile.Name, totype);
             try
             {
                 Service = RuntimeHelpers.GetObjectValue(Interaction.CreateObject("com.sun.star.ServiceManager", ""));
@@ -115,9 +114,9 @@ namespace OOoConvert
             // The same two-slot array is reused for saving: slot 0 now allows overwriting an
             // existing target, slot 1 carries the filter.
             PropValue[0] = RuntimeHelpers.GetObjectValue(OOoPropertyValue(RuntimeHelpers.GetObjectValue(Service), "Overwrite", true));
-            string LCase = totype;
-            // Only "doc", "pdf" and "html" set a filter, and the comparison is case-sensitive; any
-            // other totype leaves slot 1 as the ReadOnly property from loading.
+            string LCase = Strings.LCase(totype);
+            // Only "doc", "pdf" and "html" set a filter, in any case; any other totype leaves
+            // slot 1 as the ReadOnly property from loading.
             if (Operators.CompareString(LCase, "doc", false) == 0)
             {
                 PropValue[1] = RuntimeHelpers.GetObjectValue(OOoPropertyValue(RuntimeHelpers.GetObjectValue(Service), "FilterName", "MS Word 97"));

@@ -44,7 +44,7 @@ public class OOoConvertTests : IDisposable
     {
         try
         {
-            Assert.True(program.WaitForExit(120000), "the program hung");
+            Assert.True(program.WaitForExit(60000), "the program hung");
             Assert.Equal(0, program.ExitCode);
         }
         finally
@@ -70,8 +70,8 @@ public class OOoConvertTests : IDisposable
     }
 
     [Theory]
-    [InlineData("notes.txt", "pdf", "notes.pdf", "%PDF")]
-    [InlineData("notes.txt", "doc", "notes.doc", "\u00D0\u00CF\u0011\u00E0")]
+    [InlineData("notes.txt.txt", "PDF", "notes.txt.PDF", "%PDF")]
+    [InlineData("notes", "doc", "notes.doc", "\u00D0\u00CF\u0011\u00E0")]
     [InlineData("notes.txt", "html", "notes.html", "<html")]
     [InlineData("notes.txt", "rtf", "notes.rtf", "{\\rtf")]
     public void ConvertsADocument(string name, string totype, string target, string content)
