@@ -38,7 +38,8 @@ namespace OfficeAutomation
 
     public class Desktop
     {
-        // Loading opens nothing yet: the document keeps the file's path until it is stored.
+        // Loading opens nothing yet: the document keeps the file's path until it is stored. Hidden
+        // and ReadOnly need nothing, since soffice runs headless and only reads the file.
         public object loadComponentFromURL(string url, string target, int flags, object[] properties)
         {
             string path = PathOf(url);
