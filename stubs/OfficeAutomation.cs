@@ -53,10 +53,6 @@ namespace OfficeAutomation
         // OOoConvert makes its URLs as "file:///" + the path, so what follows is the path.
         internal static string PathOf(string url)
         {
-            if (!url.StartsWith("file:///"))
-            {
-                throw new ArgumentException("Not a file URL: " + url);
-            }
             return url.Substring("file:///".Length);
         }
     }
