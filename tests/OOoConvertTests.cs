@@ -85,10 +85,10 @@ public class OOoConvertTests : IDisposable
     [Theory]
     [InlineData(null)]
     [InlineData("")]
-    public void ChecksTheArguments(string totype)
+    public void ChecksTheArguments(string fromfile)
     {
-        string[] args = { Source("notes.txt"), outdir, totype };
-        ShowsBoxAndEnds(Program, totype == null ? args[..2] : args);
+        string[] args = { fromfile, outdir, "pdf" };
+        ShowsBoxAndEnds(Program, fromfile == null ? args[1..] : args);
     }
 
     // A missing fromfile cannot be opened, no filter stores "xyz", and a program alone in its
