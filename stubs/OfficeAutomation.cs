@@ -109,6 +109,8 @@ namespace OfficeAutomation
                 {
                     throw new IOException("soffice made no " + type + " file of " + path + ": " + error);
                 }
+                // As soffice does with its --outdir, a missing target folder is made.
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
                 File.Copy(made[0], target, true);
             }
             finally
