@@ -28,10 +28,7 @@ namespace OOoConvert
             string outdir = null;
             string totype = null;
             string tofile = null;
-            object[] objArgs = new object[2];
-            objArgs[0] = RuntimeHelpers.GetObjectValue(null);
-            objArgs[1] = RuntimeHelpers.GetObjectValue(null);
-            object[] PropValue = objArgs;
+            object[] PropValue = new object[2];
             // The non-short-circuit | evaluates both comparisons; a null compares equal to an
             // empty string here, so an empty fromfile or totype stops the run.
             if (Operators.CompareString(CmdArgs[0].ToString(), null, false) == 0 | (Operators.CompareString(CmdArgs[2].ToString(), null, false) == 0))
