@@ -84,11 +84,10 @@ namespace OOoConvert
                 // "_blank" opens a new frame, and 0 is the search flags argument of
                 // loadComponentFromURL.
                 object[] objArgs1 = new object[] { loadfile, "_blank", 0, PropValue };
-                object[] paramArrayLocal = objArgs1;
                 // The true flags mark the URL and the property array as by-reference, so values
                 // the late-bound call writes back are copied into the locals below.
                 bool[] flagArray = new bool[] { true, false, false, true };
-                object obj3 = NewLateBinding.LateGet(Desktop, null, "LoadComponentFromURL", paramArrayLocal, null, null, flagArray);
+                object obj3 = NewLateBinding.LateGet(Desktop, null, "LoadComponentFromURL", objArgs1, null, null, flagArray);
                 if (flagArray[0])
                 {
                     loadfile = (string) Conversions.ChangeType(RuntimeHelpers.GetObjectValue(objArgs1[0]), typeof(string));
@@ -130,9 +129,8 @@ namespace OOoConvert
             try
             {
                 object[] objArgs2 = new object[] { Saveto, PropValue };
-                object[] paramArrayLocal3 = objArgs2;
                 bool[] flagArray3 = new bool[] { true, true };
-                NewLateBinding.LateCall(Document, null, "storeToURL", paramArrayLocal3, null, null, flagArray3, true);
+                NewLateBinding.LateCall(Document, null, "storeToURL", objArgs2, null, null, flagArray3, true);
                 if (flagArray3[0])
                 {
                     Saveto = (string) Conversions.ChangeType(RuntimeHelpers.GetObjectValue(objArgs2[0]), typeof(string));
