@@ -33,8 +33,7 @@ namespace OOoConvert
             // empty string here, so an empty fromfile or totype stops the run.
             if (Operators.CompareString(CmdArgs[0].ToString(), null, false) == 0 | (Operators.CompareString(CmdArgs[2].ToString(), null, false) == 0))
             {
-                string[] textArray1 = new string[] { "Invalid Params ", "\r\n", "Fromfile: ", CmdArgs[0], "OutDir: ", CmdArgs[1], "ToType: ", CmdArgs[2] };
-                Interaction.MsgBox(string.Concat(textArray1), MsgBoxStyle.OkOnly, null);
+                Interaction.MsgBox("Invalid Params " + "\r\n" + "Fromfile: " + CmdArgs[0] + "OutDir: " + CmdArgs[1] + "ToType: " + CmdArgs[2], MsgBoxStyle.OkOnly, null);
                 Tidyup();
             }
             fromfile = CmdArgs[0].ToString();
@@ -102,8 +101,7 @@ namespace OOoConvert
             {
                 ProjectData.SetProjectError(exception3);
                 Exception exception = exception3;
-                string[] textArray3 = new string[] { "Cannot Open: ", fromfile, " as ", loadfile, "\r\n", exception.ToString() };
-                Interaction.MsgBox(string.Concat(textArray3), MsgBoxStyle.OkOnly, null);
+                Interaction.MsgBox("Cannot Open: " + fromfile + " as " + loadfile + "\r\n" + exception.ToString(), MsgBoxStyle.OkOnly, null);
                 Tidyup();
                 ProjectData.ClearProjectError();
             }
@@ -144,8 +142,7 @@ namespace OOoConvert
             {
                 ProjectData.SetProjectError(exception4);
                 Exception exception = exception4;
-                string[] textArray4 = new string[] { "Cannot Save: ", tofile, " as ", Saveto, "\r\n", exception.ToString() };
-                Interaction.MsgBox(string.Concat(textArray4), MsgBoxStyle.OkOnly, null);
+                Interaction.MsgBox("Cannot Save: " + tofile + " as " + Saveto + "\r\n" + exception.ToString(), MsgBoxStyle.OkOnly, null);
                 Tidyup();
                 ProjectData.ClearProjectError();
             }
