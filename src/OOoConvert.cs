@@ -86,7 +86,7 @@ namespace OOoConvert
                 // The true flags mark the URL and the property array as by-reference, so values
                 // the late-bound call writes back are copied into the locals below.
                 bool[] flagArray = new bool[] { true, false, false, true };
-                object obj3 = NewLateBinding.LateGet(Desktop, null, "LoadComponentFromURL", objArgs1, null, null, flagArray);
+                object component = NewLateBinding.LateGet(Desktop, null, "LoadComponentFromURL", objArgs1, null, null, flagArray);
                 if (flagArray[0])
                 {
                     loadfile = (string) Conversions.ChangeType(RuntimeHelpers.GetObjectValue(objArgs1[0]), typeof(string));
@@ -95,7 +95,7 @@ namespace OOoConvert
                 {
                     PropValue = (object[]) Conversions.ChangeType(RuntimeHelpers.GetObjectValue(objArgs1[3]), typeof(object[]));
                 }
-                Document = RuntimeHelpers.GetObjectValue(obj3);
+                Document = RuntimeHelpers.GetObjectValue(component);
             }
             catch (Exception exception3)
             {
