@@ -108,18 +108,18 @@ namespace OOoConvert
             // The same two-slot array is reused for saving: slot 0 now allows overwriting an
             // existing target, slot 1 carries the filter.
             PropValue[0] = RuntimeHelpers.GetObjectValue(OOoPropertyValue(RuntimeHelpers.GetObjectValue(Service), "Overwrite", true));
-            string LCase = Strings.LCase(totype);
+            string lowerType = Strings.LCase(totype);
             // Only "doc", "pdf" and "html" set a filter, in any case; any other totype leaves
             // slot 1 as the ReadOnly property from loading.
-            if (Operators.CompareString(LCase, "doc", false) == 0)
+            if (Operators.CompareString(lowerType, "doc", false) == 0)
             {
                 PropValue[1] = RuntimeHelpers.GetObjectValue(OOoPropertyValue(RuntimeHelpers.GetObjectValue(Service), "FilterName", "MS Word 97"));
             }
-            else if (Operators.CompareString(LCase, "pdf", false) == 0)
+            else if (Operators.CompareString(lowerType, "pdf", false) == 0)
             {
                 PropValue[1] = RuntimeHelpers.GetObjectValue(OOoPropertyValue(RuntimeHelpers.GetObjectValue(Service), "FilterName", "writer_pdf_Export"));
             }
-            else if (Operators.CompareString(LCase, "html", false) == 0)
+            else if (Operators.CompareString(lowerType, "html", false) == 0)
             {
                 PropValue[1] = RuntimeHelpers.GetObjectValue(OOoPropertyValue(RuntimeHelpers.GetObjectValue(Service), "FilterName", "HTML (StarWriter)"));
             }
